@@ -17,8 +17,7 @@ def checksum(data):
 
 
 def frame(address, payload):
-    body = bytes([address, 0]) + payload
-    body = bytes([address, checksum(body)]) + payload
+    body = bytes([address, checksum(bytes([address]) + payload)]) + payload
     return b"\x02" + body.hex().upper().encode() + b"\x03"
 
 
