@@ -45,7 +45,11 @@ namespace BL
 
             //setup port
             USART.usart_set_port_number(cport);
-            USART.usart_port_open();
+            if (!USART.usart_port_open())
+            {
+                Console.WriteLine("ERROR:<CANNOT OPEN COM PORT>");
+                return;
+            }
 
             //check for operation mode
             operationmode = Commands.send_check_operation_mode();

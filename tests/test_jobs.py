@@ -59,7 +59,7 @@ class Jobs(unittest.TestCase):
                                   "ERROR:<OPERATION MODE MUST BE SET TO SERVICE MODE>\n")
             self.assertEqual(flash, b"")
         with self.subTest("no device at the port"):
-            self.assertEqual(self.run_program(["3", "0A"])[0], NO_RESPONSE)
+            self.assertEqual(self.run_program(["3", "0A"])[0], "ERROR:<CANNOT OPEN COM PORT>\n")
         with self.subTest("device at another address"):
             self.assertEqual(self.run_program(["7", "0B"], ["7", "0A"]), (NO_RESPONSE, b""))
 
