@@ -117,7 +117,7 @@ namespace BL
             byte[] sendstr = new byte[1];
             bool retnothing = true; //initialize return as true
 
-            sendstr[0] = (byte)0x02;
+            sendstr[0] = 0x02;
 
             try
             {
@@ -137,7 +137,7 @@ namespace BL
             byte[] sendstr = new byte[1];
             bool retnothing = true; //initialize return as true
 
-            sendstr[0] = (byte)0x03;
+            sendstr[0] = 0x03;
 
             try
             {
