@@ -84,7 +84,6 @@ namespace BL
             byte[] cmdNo = new byte[18];
             byte i = 0;
             bool retStatus = false;
-            string returnresult = "";
             string buffer_str = "";
 
 	    	//Set command number to write flash [CMD:03]
@@ -106,9 +105,7 @@ namespace BL
           CDX.cdx_send_message(cmdNo);
 
 	       //Check if flash write successfull
-	       returnresult = CDX.cdx_read_message();
-
-         if(returnresult == buffer_str)
+         if(CDX.cdx_read_message() == buffer_str)
 	       {
 		  //SM Send OK
 	     	  retStatus = true;
