@@ -121,7 +121,7 @@ namespace BL
             // One 16-byte block; unused tail bytes stay 0xFF.
             byte[] sendbuffer = new byte[16];
             byte sendbuffcount = 0;
-            byte rowbusynum = 0;
+            byte i = 0;
             int data_counter = 0;
 
 	    // The device must confirm it is ready before any block is written.
@@ -129,9 +129,9 @@ namespace BL
 		return false;
 
 	    //Clear send buffer first
-	    for(rowbusynum = 0; rowbusynum < 16; rowbusynum++)
+	    for(i = 0; i < 16; i++)
             {
-                sendbuffer[rowbusynum] = 0xFF;
+                sendbuffer[i] = 0xFF;
             }
 
             // The image is read from the embedded "main" resource on every pass of the loop.
@@ -153,9 +153,9 @@ namespace BL
                     else
                     {
                         //Clear the sendbuffer again
-                         for(rowbusynum = 0; rowbusynum < 16; rowbusynum++)
+                         for(i = 0; i < 16; i++)
                         {
-                            sendbuffer[rowbusynum] = 0xFF;
+                            sendbuffer[i] = 0xFF;
                         }
                         //reset sendbuffcount
                         sendbuffcount = 0;
