@@ -57,7 +57,7 @@ namespace BL
         public static bool cdx_send_string_message(byte[] message)
         {
             string outstr;
-            bool retnothing = true;
+            bool retStatus = true;
 
             // Each byte becomes two uppercase hex digits, for example 0x0A becomes "0A".
             outstr = System.BitConverter.ToString(message, 0);
@@ -65,13 +65,13 @@ namespace BL
 
             // All three writes are attempted even if an earlier one fails.
             if (!USART.usart_send_start_byte()) //send start character, 0x02
-                retnothing = false;
+                retStatus = false;
 	    if (!USART.usart_send_string(outstr)) //send string
-                retnothing = false;
+                retStatus = false;
 	    if (!USART.usart_send_stop_byte()) //send end code, 0x03
-                retnothing = false;
+                retStatus = false;
 
-            return retnothing;
+            return retStatus;
         }
 
 	//cdx_calculate_crc method

@@ -9,7 +9,7 @@ namespace BL
         {
             // Frame body is the start code 0x02 followed by the command number.
             byte[] cmdNo = new byte[2];
-            string retNothing = "";
+            string retStatus = "";
             string device_status = "";
 
 	    	//Set command number to check operation mode [CMD:01]
@@ -25,24 +25,24 @@ namespace BL
 	        //Check response
 	        if (device_status == "0201424F4F54") {
 				//BOOT status
-	            retNothing = "BOOT";
+	            retStatus = "BOOT";
 	        }
 
 	        if (device_status == "02014E4F524D") {
 				//NORM status
-	            retNothing = "NORM";
+	            retStatus = "NORM";
 	        }
 
 	        // Returns "" for any other reply, including a read timeout, which Main reports as no
 	        // response.
-	        return (retNothing);
+	        return (retStatus);
         }
 
         //Method to set service mode operation
         public static bool send_set_service_mode_operation()
         {
             byte[] cmdNo = new byte[2];
-            bool retNothing = true;
+            bool retStatus = true;
 
 	    	//Set command number to set service mode operation [CMD:02]
 	        cmdNo[0] = 0x02;
@@ -51,7 +51,7 @@ namespace BL
 	        //Send message
 	        CDX.cdx_send_message(cmdNo);
 	        // No reply is read, so this always returns true.
-	        return (retNothing);
+	        return (retStatus);
         }
 
         //Method to send flash prepare message
@@ -178,7 +178,7 @@ namespace BL
         public static bool send_set_jump_to_main()
         {
             byte[] cmdNo = new byte[2];
-            bool retNothing = true;
+            bool retStatus = true;
 
             //Set command number to jump to main program [CMD:04]
             cmdNo[0] = 0x02;
@@ -186,7 +186,7 @@ namespace BL
 
             //Send message
             CDX.cdx_send_message(cmdNo);
-            return (retNothing);
+            return (retStatus);
         }
     }
 }

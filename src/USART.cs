@@ -20,7 +20,7 @@ namespace BL
         //Method to open the comm port
         public static bool usart_port_open()
         {
-            bool retnothing = true; //define the return variable and initialize success
+            bool retStatus = true; //define the return variable and initialize success
 
             try
             {
@@ -40,10 +40,10 @@ namespace BL
             }
             catch 
             {
-                retnothing = false;
+                retStatus = false;
             }
 
-            return retnothing; //return the method result
+            return retStatus; //return the method result
         }
 
         //Method to close the comm port
@@ -56,18 +56,18 @@ namespace BL
         //Check sio receive buffer
         public static bool usart_byte_received()
         {
-            bool retnothing; 
+            bool retStatus; 
 
             if (port.BytesToRead != 0)
             {
-                retnothing = true;
+                retStatus = true;
             }
             else
             {
-                retnothing = false;
+                retStatus = false;
             }
 
-            return retnothing; //return the method result
+            return retStatus; //return the method result
         }
 
         //Read 1 byte in from buffer
@@ -79,7 +79,7 @@ namespace BL
         //Send a string 
         public static bool usart_send_string(string sendString)
         {
-            bool retnothing = true; //initialize return as true
+            bool retStatus = true; //initialize return as true
 
             try
             {
@@ -88,10 +88,10 @@ namespace BL
             }
             catch //if error
             {
-                retnothing = false; //return false
+                retStatus = false; //return false
             }
 
-            return retnothing;
+            return retStatus;
         }
 
         //Read a line off the buffer
@@ -115,7 +115,7 @@ namespace BL
         public static bool usart_send_start_byte()
         {
             byte[] sendstr = new byte[1];
-            bool retnothing = true; //initialize return as true
+            bool retStatus = true; //initialize return as true
 
             sendstr[0] = 0x02;
 
@@ -125,17 +125,17 @@ namespace BL
             }
             catch //if error
             {
-                retnothing = false; //return false
+                retStatus = false; //return false
             }
 
-            return retnothing;
+            return retStatus;
         }
 
         //Send a stop 0x03 character
         public static bool usart_send_stop_byte()
         {
             byte[] sendstr = new byte[1];
-            bool retnothing = true; //initialize return as true
+            bool retStatus = true; //initialize return as true
 
             sendstr[0] = 0x03;
 
@@ -145,10 +145,10 @@ namespace BL
             }
             catch //if error
             {
-                retnothing = false; //return false
+                retStatus = false; //return false
             }
 
-            return retnothing;
+            return retStatus;
         }
 
         //Empty the serial buffer
