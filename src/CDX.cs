@@ -30,7 +30,7 @@ namespace BL
 		    send[2 + i] = message[i];
 
 	    //Calculate the CDX checksum
-	    send[1] = cdx_calculate_crc(send);
+	    send[1] = cdx_calculate_checksum(send);
 
 	    //Send the message to USART
 	    cdx_send_string_message(send);
@@ -74,8 +74,8 @@ namespace BL
             return retStatus;
         }
 
-	//cdx_calculate_crc method
-	public static byte cdx_calculate_crc(byte[] message)
+	//cdx_calculate_checksum method
+	public static byte cdx_calculate_checksum(byte[] message)
 	{
 		uint i = 0;
 		uint total = 0;

@@ -12,7 +12,7 @@ import tty
 
 
 def checksum(data):
-    # The rule of CDX.cdx_calculate_crc: all frame bytes, checksum included, add up to 0 mod 256.
+    # The rule of CDX.cdx_calculate_checksum: all frame bytes, checksum included, add up to 0 mod 256.
     return (-sum(data)) & 0xFF
 
 
